@@ -1,0 +1,38 @@
+using System.Windows;
+using System.Windows.Controls;
+using CWSWrapper;
+
+
+namespace CWSTransApp {
+    /// <summary>
+    /// Interaction logic for PaymentAndAccountTypeSelectionDialog.xaml
+    /// </summary>
+    public partial class PaymentAndAccountTypeSelectionDialog : Window {
+        private PaymentAndAccountType selectedPaymentAndAccountType;
+
+        public PaymentAndAccountTypeSelectionDialog(PaymentAndAccountType[] allowedPaymentAndAccountTypes) {
+            InitializeComponent();
+            selectedPaymentAndAccountType = PaymentAndAccountType.CREDIT;
+        }
+
+        public PaymentAndAccountType SelectedPaymentAndAccountType {
+            get { return selectedPaymentAndAccountType;  }
+        }
+
+        private void rb_DebitChecking_Click(object sender, RoutedEventArgs e) {
+            selectedPaymentAndAccountType = PaymentAndAccountType.DEBIT_CHECKING;
+        }
+
+        private void Rb_Credit_Checked(object sender, RoutedEventArgs e) {
+            selectedPaymentAndAccountType = PaymentAndAccountType.CREDIT;
+        }
+
+        private void Rb_DebitSaving_Checked(object sender, RoutedEventArgs e) {
+            selectedPaymentAndAccountType = PaymentAndAccountType.DEBIT_SAVINGS;
+        }
+
+        private void B_OK_Click(object sender, RoutedEventArgs e) {
+            Close();
+        }
+    }
+}
