@@ -945,7 +945,7 @@ namespace CWSTransApp
                 Thread t = new Thread(delegate ()
                 {
                     PaymentTransactionResults results = m_CWS.CalculateExtraCharge(calculateExtraChargeArgs, MyNotifyCWSEvent);
-                    MyPaymentComplete(results);
+                    CalculateExtraChargeCompleteCallback(results);
                 });
 
                 t.Start();

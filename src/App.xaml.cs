@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace CWSTransApp
+{
+    public partial class App : Application
+    {
+    }
+}
