@@ -895,8 +895,6 @@ namespace CWSWrapper
                 pending.Approved = data;
             }
 
-            Notify(notify, pending.ChanId, String.Format("{0} {1} for {2}", type, pending.Approved.result, pending.Approved.amount.value));
-
             return null;
         }
 
