@@ -1072,6 +1072,7 @@ namespace CWSWrapper
             results.PaymentTransactionData.transactionType = type;
             results.PaymentTransactionData.result = "ERROR";
             results.PaymentTransactionData.approved = "no";
+            results.PaymentTransactionData.amount = new Money(CurrencyCode.USD, 0);
             results.PaymentTransactionData.errors = error == null ? null : new string[] { error };
 
             return results;

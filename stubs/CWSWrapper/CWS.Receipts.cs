@@ -200,8 +200,8 @@ namespace CWSWrapper
                     plain = plain.Replace(tag, "");
                 }
 
-                output.AppendLine(PrintControl.CENTER == alignment ? plain.PadLeft((PRINTER_WIDTH + plain.Length) / 2)
-                                  : PrintControl.RIGHT == alignment ? plain.PadLeft(PRINTER_WIDTH) : plain);
+                output.AppendLine(plain.Length == 0 || PrintControl.LEFT == alignment ? plain
+                                  : plain.PadLeft(PrintControl.CENTER == alignment ? (PRINTER_WIDTH + plain.Length) / 2 : PRINTER_WIDTH));
             }
 
             PrintReceiptResults results = new PrintReceiptResults();
