@@ -11,7 +11,21 @@ namespace CWSWrapper
     // The results of the terminal and device settings calls
     public abstract class ASettingsResults : AResults
     {
-        public string Error { get; internal set; }
+        private string m_Error;
+
+        // An error is the status too
+        public string Error
+        {
+            get
+            {
+                return m_Error;
+            }
+            internal set
+            {
+                m_Error = value;
+                StatusDetails = value;
+            }
+        }
     }
 
     public class OpenPaymentGatewayResults : AResults
