@@ -2,6 +2,7 @@
 // payment gateway behind it: it connects to nothing and keeps its state in memory. See README.md.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading;
 
@@ -153,7 +154,7 @@ namespace CWSWrapper
                 pending.Answers[entry.Key] = entry.Value;
             }
 
-            return Advance(pending, notify);
+            return Step(pending, notify);
         }
 
         public void StartHandleBinLookupResult(string paymentGatewayId, string chanId, HandleBinLookupResultInfo information, Action<CWSEvent> notify, Action<PaymentTransactionResults> complete)
@@ -184,7 +185,7 @@ namespace CWSWrapper
                     pending.Healthcare = healthcare;
                 }
 
-                return Advance(pending, notify);
+                return Step(pending, notify);
             }, complete);
         }
 
@@ -455,6 +456,22 @@ namespace CWSWrapper
             }
         }
 
+        // The reader takes one step to act on the answers it got, then the transaction goes on
+        private PaymentTransactionResults Step(Pending pending, Action<CWSEvent> notify)
+        {
+            Thread.Sleep(DelayMillis);
+
+            lock (m_Lock)
+            {
+                if (pending.Cancelled)
+                {
+                    return End(pending, "CANCELLED", null, notify);
+                }
+            }
+
+            return Advance(pending, notify);
+        }
+
         // Runs the steps of a card transaction in order, from wherever it stands: each step that lacks an answer pauses it
         private PaymentTransactionResults Advance(Pending pending, Action<CWSEvent> notify)
         {
@@ -492,7 +509,22 @@ namespace CWSWrapper
                 return pending.Cancelled ? End(pending, "CANCELLED", null, notify) : End(pending, "DECLINED", "Unknown token", notify);
             }
 
-            if (surcharge && "CREDIT".Equals(pending.CardKind) && !pending.SurchargeAnswered)
+            if (!cash && pending.CardType == null)
+            {
+                PaymentTransactionResults paused = SelectAccount(pending, notify);
+
+                if (paused != null)
+                {
+                    return paused;
+                }
+            }
+
+            // Only a card paid as credit is surcharged, even when the surcharge was accepted before the read
+            if (!CardType.CREDIT.Equals(pending.CardType) || "HSA".Equals(pending.CardKind))
+            {
+                pending.Surcharge = 0;
+            }
+            else if (surcharge && !pending.SurchargeAnswered)
             {
                 if ((answer = Answer(pending, "RequireSurchargeConfirmation")) == null)
                 {
@@ -502,7 +534,12 @@ namespace CWSWrapper
                 if ("Change_Card".Equals(answer))
                 {
                     pending.CardNumber = null;
-                    pending.Answers.Remove("RequireSurchargeConfirmation");
+
+                    foreach (string key in new string[] { "RequireSurchargeConfirmation", "PaymentAndAccountTypeSelected", "PaymentTypeSelected", "AccountTypeSelected" })
+                    {
+                        pending.Answers.Remove(key);
+                    }
+
                     return Advance(pending, notify);
                 }
 
@@ -534,17 +571,7 @@ namespace CWSWrapper
                 pending.ServiceFeeAnswered = true;
             }
 
-            if (!cash && pending.CardType == null)
-            {
-                PaymentTransactionResults paused = SelectAccount(pending, notify);
-
-                if (paused != null)
-                {
-                    return paused;
-                }
-            }
-
-            if (!cash && "HSA".Equals(pending.CardKind) && account.isHealthcareEnabled && !pending.BinLookupHandled)
+            if (!cash && "HSA".Equals(pending.CardKind) && account.isHealthcareEnabled && pending.Base > 0 && !pending.BinLookupHandled)
             {
                 PaymentTransactionResults paused = NewPause(pending, new string[] { "HandleBinLookupResult" });
                 paused.m_BinLookupResult = new BinLookupResult();
@@ -799,6 +826,7 @@ namespace CWSWrapper
                 data.invoiceNumber = args.invoiceNumber;
                 data.octRefNumber = args.octRefNumber;
                 data.laneNumber = args.laneNumber ?? m_LaneNumber;
+                data.cardType = args.cardType ?? CardType.DEFAULT;
 
                 if (card)
                 {
@@ -826,11 +854,21 @@ namespace CWSWrapper
                 data.baseAmount = Money.Of(pending.Currency, pending.Base);
                 data.tax = Money.Of(pending.Currency, pending.Tax);
                 data.discount = Money.Of(pending.Currency, pending.Discount);
-                data.gratuityAmount = Money.Of(pending.Currency, pending.Tip);
+                data.gratuityAmount = pending.Tip > 0 ? Money.Of(pending.Currency, pending.Tip) : null;
                 data.tipAmount = data.gratuityAmount;
                 data.totalSurchargeAmount = Money.Of(pending.Currency, pending.Surcharge);
                 data.creditSurcharge = data.totalSurchargeAmount;
-                data.creditSurchargeStatus = pending.SurchargeAnswered ? "APPLIED" : null;
+                data.creditSurchargeStatus = pending.Surcharge > 0 ? "APPLIED" : null;
+
+                if (card)
+                {
+                    // The authorization's own response (OAR) and, for Visa, its PS2000 data: indicator, transaction identifier, validation code
+                    DateTime date = DateTime.ParseExact(data.date, "yyyy-MM-dd'T'HH:mm:ss.fff'Z'", CultureInfo.InvariantCulture);
+                    string trace = NextCode();
+                    data.oarData = String.Format("{0}{1:MMddHHmmss}{2}", data.authCode, date, trace);
+                    data.ps2000Data = "VISA".Equals(data.cardScheme) ? String.Format("{0}{1}{2:D3}{3:D5}{4}{5}", "KEYED".Equals(pending.EntryType) ? "V" : "A", date.Year % 10,
+                                                                                      date.DayOfYear, (int)date.TimeOfDay.TotalSeconds, trace, data.id.Substring(0, 4).ToUpperInvariant()) : null;
+                }
 
                 if (balanceDue > 0)
                 {
@@ -1048,7 +1086,7 @@ namespace CWSWrapper
             PaymentTransactionResults results = new PaymentTransactionResults();
             results.Completed = true;
             results.m_ChanId = chanId;
-            results.PaymentTransactionData = data;
+            results.PaymentTransactionData = Copy(data);
             results.StatusDetails = String.Format("{0} {1} {2} {3}", data.transactionType, data.result, data.amount.value, data.amount.currencyCode);
             Notify(notify, chanId, results.StatusDetails);
 

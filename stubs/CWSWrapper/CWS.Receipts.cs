@@ -60,10 +60,11 @@ namespace CWSWrapper
                                                 && (String.IsNullOrEmpty(args.merchantTransactionReference) || args.merchantTransactionReference.Equals(stored.Data.merchantTransactionReference))
                                                 && LocalDay(stored.Data.date) >= begin && LocalDay(stored.Data.date) <= end).ToList();
                 }
+
+                results.m_Data.transactions = found.Select(stored => (Transaction)Copy(stored.Data)).ToArray();
             }
 
             results.m_Data.status = "SUCCESS";
-            results.m_Data.transactions = found.Select(stored => (Transaction)stored.Data).ToArray();
             results.m_Data.messages = new string[] { String.Format("{0} transaction(s) found", found.Count) };
             results.StatusDetails = results.m_Data.messages[0];
             Notify(notify, null, results.StatusDetails);

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading;
+using Newtonsoft.Json;
 
 namespace CWSWrapper
 {
@@ -163,7 +164,7 @@ namespace CWSWrapper
             results.OpenPaymentData = new OpenPaymentData();
             results.OpenPaymentData.paymentGatewayId = gateway.Id;
             results.OpenPaymentData.result = "SUCCESS";
-            results.AccountInfo = gateway.AccountInfo;
+            results.AccountInfo = Copy(gateway.AccountInfo);
             results.StatusDetails = String.Format("Payment gateway opened for merchant {0}, user {1} ({2})", args.merchantId, args.userId, args.paymentGatewayEnvironment);
             Log(3, results.StatusDetails);
 
@@ -289,6 +290,12 @@ namespace CWSWrapper
         private string NextCode()
         {
             return String.Format("{0:D6}", Interlocked.Increment(ref m_Sequence));
+        }
+
+        // The program gets a copy of what the stand-in holds, as from a library that deserializes each answer
+        private static T Copy<T>(T value)
+        {
+            return JsonConvert.DeserializeObject<T>(JsonConvert.SerializeObject(value));
         }
 
         private static string UtcNow()

@@ -1,6 +1,7 @@
 // Stand-in for the CWSWrapper library, and for the terminal server, card reader, printer and
 // payment gateway behind it: it connects to nothing and keeps its state in memory. See README.md.
 using System;
+using Newtonsoft.Json;
 
 namespace CWSWrapper
 {
@@ -12,6 +13,12 @@ namespace CWSWrapper
 
         // False where the amount text was not a whole number of minor units
         internal readonly bool m_IsWholeNumber = true;
+
+        // For the copies the program gets
+        [JsonConstructor]
+        private Money()
+        {
+        }
 
         public Money(CurrencyCode currency, string minorUnits)
         {
