@@ -519,7 +519,7 @@ namespace CWSWrapper
                 }
             }
 
-            // Only a card paid as credit is surcharged, even when the surcharge was accepted before the read
+            // Only a card paid as credit is surcharged: paid as debit, a surcharge accepted before the read is dropped
             if (!CardType.CREDIT.Equals(pending.CardType) || "HSA".Equals(pending.CardKind))
             {
                 pending.Surcharge = 0;

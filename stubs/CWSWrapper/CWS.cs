@@ -164,7 +164,7 @@ namespace CWSWrapper
             results.OpenPaymentData = new OpenPaymentData();
             results.OpenPaymentData.paymentGatewayId = gateway.Id;
             results.OpenPaymentData.result = "SUCCESS";
-            results.AccountInfo = Copy(gateway.AccountInfo);
+            results.AccountInfo = gateway.AccountInfo;
             results.StatusDetails = String.Format("Payment gateway opened for merchant {0}, user {1} ({2})", args.merchantId, args.userId, args.paymentGatewayEnvironment);
             Log(3, results.StatusDetails);
 
