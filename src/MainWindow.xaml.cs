@@ -1512,7 +1512,10 @@ namespace CWSTransApp
 
             if (!m_AccountInfo.isCvvEnabled)
             {
-                cb_EntryType.Items.Remove(CardEntryType.MANUALLY_ENTERED);
+                this.Dispatcher.Invoke((System.Action)(() =>
+                {
+                    cb_EntryType.Items.Remove(CardEntryType.MANUALLY_ENTERED);
+                }));
             }
         }
 
@@ -1590,7 +1593,7 @@ namespace CWSTransApp
                 Log(String.Format("result {0}", ptd.result));
                 Log(String.Format("Approval Code: {0}", ptd.authCode));
 
-                if (ptd.result.Equals("TIMEOUT"))
+                if ("TIMEOUT".Equals(ptd.result))
                 {
                     m_CWS.StartCancelPaymentTransaction(m_PaymentGatewayId, m_ChanId, MyNotifyCWSEvent, MyPaymentComplete);
                 }
@@ -1905,13 +1908,13 @@ namespace CWSTransApp
                 displayAmount("Total Amount", exLookupOutcome.totalAmount);
                 displayAmount("Base Amount", exLookupOutcome.baseAmount);
                 displayAmount("Extra Charge Amount", exLookupOutcome.extraChargeAmount);
-
-                ShowResults(paymentResults);
             }
             else
             {
                 Log("Extra Charge outcome is null");
             }
+
+            ShowResults(paymentResults);
         }
 
         private void displayAmount(string type, Money amount)
@@ -2074,7 +2077,13 @@ namespace CWSTransApp
 
             if (currency != null && amount != null && 0 < amount.Length)
             {
-                paymentArgs.baseTransactionAmount = new Money(Money.CurrencyCodefromString(currency), ParseLong(amount));
+                long preAuthAmount = ParseLong(amount);
+                if (-1L == preAuthAmount)
+                {
+                    return;
+                }
+
+                paymentArgs.baseTransactionAmount = new Money(Money.CurrencyCodefromString(currency), preAuthAmount);
             }
 
             m_CWS.StartPaymentTransaction(paymentArgs, MyNotifyCWSEvent, MyPaymentComplete);
@@ -2118,6 +2127,11 @@ namespace CWSTransApp
 
                                     Log("------------- Linked Refund ------------");
                                     long ra = ParseLong(refundableAmount);
+                                    if (-1L == ra)
+                                    {
+                                        return;
+                                    }
+
                                     Money refundAmount = new Money(Money.CurrencyCodefromString(origCurrency), ra);
                                     m_CWS.StartLinkedRefund(m_PaymentGatewayId, origTransId, origTender, origCardType, refundAmount, noteString, MyNotifyCWSEvent, MyPaymentComplete);
                                     refundStarted = true;
@@ -2176,6 +2190,11 @@ namespace CWSTransApp
                         {
                             Log("------------- Tip Adjust ------------");
                             long ta = ParseLong(tipAmount);
+                            if (-1L == ta)
+                            {
+                                return;
+                            }
+
                             Money tipAdjustAmount = new Money(Money.CurrencyCodefromString(origCurrency), ta);
                             String title = "Tip Adjust Verification";
                             String details = "Should this Tip Adjust transaction be authorized by the issuer?";

@@ -75,7 +75,7 @@ namespace CWSTransApp
 
             try
             {
-                long parsedValue = long.Parse(somevalue);
+                decimal parsedValue = decimal.Parse(somevalue, System.Globalization.NumberStyles.Integer | System.Globalization.NumberStyles.AllowDecimalPoint, System.Globalization.CultureInfo.InvariantCulture);
                 success = true;
             }
             catch (Exception ex)

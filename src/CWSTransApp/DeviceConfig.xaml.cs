@@ -176,7 +176,7 @@ namespace CWSTransApp
                     m_Port = -1;
                 }
     
-                if (m_Port < 0)
+                if (m_Port < 0 || m_Port > 65535)
                 {
                     MessageBox.Show("Invalid port", "ERROR");
                     return;

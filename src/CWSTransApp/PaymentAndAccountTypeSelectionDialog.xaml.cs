@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 using System.Windows.Controls;
 using CWSWrapper;
@@ -12,7 +13,10 @@ namespace CWSTransApp {
 
         public PaymentAndAccountTypeSelectionDialog(PaymentAndAccountType[] allowedPaymentAndAccountTypes) {
             InitializeComponent();
-            selectedPaymentAndAccountType = PaymentAndAccountType.CREDIT;
+            selectedPaymentAndAccountType = allowedPaymentAndAccountTypes[0];
+            rb_Credit.IsEnabled = Array.IndexOf(allowedPaymentAndAccountTypes, PaymentAndAccountType.CREDIT) >= 0;
+            rb_DebitChecking.IsEnabled = Array.IndexOf(allowedPaymentAndAccountTypes, PaymentAndAccountType.DEBIT_CHECKING) >= 0;
+            rb_DebitSaving.IsEnabled = Array.IndexOf(allowedPaymentAndAccountTypes, PaymentAndAccountType.DEBIT_SAVINGS) >= 0;
         }
 
         public PaymentAndAccountType SelectedPaymentAndAccountType {

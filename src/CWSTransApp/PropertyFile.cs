@@ -62,15 +62,13 @@ namespace CWSTransApp {
                 System.IO.File.Create(filename).Dispose();
             } 
 
-            StreamWriter file = new StreamWriter(filename);
-
-            foreach(string prop in list.Keys.ToArray()) { 
-                if(!String.IsNullOrWhiteSpace(list[prop])) {
-                    file.WriteLine(prop + "=" + list[prop]);
+            using(StreamWriter file = new StreamWriter(filename)) {
+                foreach(string prop in list.Keys.ToArray()) { 
+                    if(!String.IsNullOrWhiteSpace(list[prop])) {
+                        file.WriteLine(prop + "=" + list[prop]);
+                    }
                 }
             }
-
-            file.Close();
         }
 
 
@@ -105,7 +103,7 @@ namespace CWSTransApp {
                 string prop = line.Substring(0, index).Trim();
                 string value = line.Substring(index + 1).Trim();
 
-                if((value.StartsWith("\"") && value.EndsWith("\"")) || (value.StartsWith("'") && value.EndsWith("'"))) {
+                if(value.Length > 1 && ((value.StartsWith("\"") && value.EndsWith("\"")) || (value.StartsWith("'") && value.EndsWith("'")))) {
                     value = value.Substring(1, value.Length - 2);
                 }
 
