@@ -254,9 +254,7 @@ namespace CWSTransApp
                 openPaymentArgs.paymentGatewayEnvironment = propertyValue;
             }
 
-            string handleDigitalSignature = propertyFile.get("handleDigitalSignature");
-            propertyValue = handleDigitalSignature;
-            if (handleDigitalSignature != null && "true".Equals(propertyValue))
+            if ("true".Equals(propertyFile.get("handleDigitalSignature")))
             {
                 openPaymentArgs.handleDigitalSignature = true;
             }
@@ -274,9 +272,7 @@ namespace CWSTransApp
                 openPaymentArgs.signatureOption = null;
             }
 
-            string enableIvuExtension = propertyFile.get("enableIvuExtension");
-            propertyValue = enableIvuExtension;
-            if (enableIvuExtension != null && "true".Equals(propertyValue))
+            if ("true".Equals(propertyFile.get("enableIvuExtension")))
             {
                 openPaymentArgs.enableIvuExtension = true;
             }
@@ -1143,7 +1139,7 @@ namespace CWSTransApp
 
             if (signatureOptionCheckBox.IsChecked == true)
             {
-                pa.signatureOption = (string) signatureOptionComboBox.SelectedItem.ToString();
+                pa.signatureOption = signatureOptionComboBox.SelectedItem.ToString();
             }
 
             if (cb_OctRefNumber.IsChecked != null && (bool)cb_OctRefNumber.IsChecked)

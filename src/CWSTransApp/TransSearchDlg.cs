@@ -432,8 +432,8 @@ namespace CWSTransApp
             m_OrigAmount = tran.Amount.ToString();
             m_AmountMinusSurcharge = (tran.Amount - tran.SurchargeAmount).ToString();
             m_RefundableAmount = tran.AmountRefundable.ToString();
-            m_OrigTip = tran.Tip.ToString();
-            m_OrigTax = tran.Tax.ToString();
+            m_OrigTip = tran.Tip;
+            m_OrigTax = tran.Tax;
             m_PreAuthAmount = tb_Amount.Text;
             m_Note = tb_Note.Text;
             m_TipAmount = tb_TipAmount.Text;
