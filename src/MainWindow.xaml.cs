@@ -2032,9 +2032,8 @@ namespace CWSTransApp
 
         public static DateTime CWSLongToDateTime(long javaLong)
         {
-            TimeSpan sinceJan1st1970 = TimeSpan.FromMilliseconds((double) javaLong);
-            DateTime dt = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-            return dt.Add(sinceJan1st1970).ToUniversalTime();
+            TimeSpan sinceJan1st1970 = TimeSpan.FromMilliseconds(javaLong);
+            return Jan1st1970.Add(sinceJan1st1970).ToUniversalTime();
         }
 
         private long ParseLong(String somevalue)
@@ -2645,7 +2644,7 @@ namespace CWSTransApp
             decimal amount = new decimal(transData.amount.value) / new decimal(100);
 
             decimal total = amount;
-            decimal tax = new decimal(0);
+            decimal tax = dZero;
             Money taxMoney = transData.tax;
             if (taxMoney != null)
             {
@@ -2656,7 +2655,7 @@ namespace CWSTransApp
                 }
             }
 
-            decimal ivuMunTax = new decimal(0);
+            decimal ivuMunTax = dZero;
             Money ivuMunTaxMoney = transData.ivuMunicipalTax;
             if (ivuMunTaxMoney != null)
             {
@@ -2667,7 +2666,7 @@ namespace CWSTransApp
                 }
             }
 
-            decimal ivuStateTax = new decimal(0);
+            decimal ivuStateTax = dZero;
             Money ivuStateTaxMoney = transData.ivuStateTax;
             if (ivuStateTaxMoney != null)
             {
