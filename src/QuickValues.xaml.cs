@@ -75,10 +75,10 @@ namespace CWSTransApp
 
             try
             {
-                decimal parsedValue = decimal.Parse(somevalue, System.Globalization.NumberStyles.Integer | System.Globalization.NumberStyles.AllowDecimalPoint, System.Globalization.CultureInfo.InvariantCulture);
+                decimal.Parse(somevalue, System.Globalization.NumberStyles.Integer | System.Globalization.NumberStyles.AllowDecimalPoint, System.Globalization.CultureInfo.InvariantCulture);
                 success = true;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 success = false;
             }
