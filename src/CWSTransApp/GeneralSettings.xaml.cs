@@ -227,8 +227,8 @@ namespace CWSTransApp
             {
                 try
                 { // In case of a typo
-                    CWSWrapper.CatLevelIndicator td = (CWSWrapper.CatLevelIndicator)Enum.Parse(typeof(CWSWrapper.CatLevelIndicator), terminalCatLevelIndicator);
-                    switch (td)
+                    CWSWrapper.CatLevelIndicator cli = (CWSWrapper.CatLevelIndicator)Enum.Parse(typeof(CWSWrapper.CatLevelIndicator), terminalCatLevelIndicator);
+                    switch (cli)
                     {
                         case CWSWrapper.CatLevelIndicator.AUTO_FUEL_POST:
                             cb_TerminalCatLevelIndicator.SelectedIndex = cb_TerminalCatLevelIndicator.Items.IndexOf(CWSWrapper.CatLevelIndicator.AUTO_FUEL_POST);
