@@ -482,17 +482,17 @@ namespace CWSTransApp
             }
         }
 
-        private void MySetDeviceConfigComplete(SetDeviceConfigResults crc)
+        private void MySetDeviceConfigComplete(SetDeviceConfigResults sdcr)
         {
             Log("============ MySetDeviceConfigComplete ============ ");
-            string Details = crc.StatusDetails;
+            string Details = sdcr.StatusDetails;
 
             if (Details != null && 0 < Details.Length)
             {
                 Log("Status Details: " + Details);
             }
 
-            string Error = crc.Error;
+            string Error = sdcr.Error;
 
             if (Error != null && 0 < Error.Length)
             {

@@ -23,7 +23,7 @@ namespace CWSTransApp {
             get { return selectedPaymentAndAccountType;  }
         }
 
-        private void rb_DebitChecking_Click(object sender, RoutedEventArgs e) {
+        private void Rb_DebitChecking_Checked(object sender, RoutedEventArgs e) {
             selectedPaymentAndAccountType = PaymentAndAccountType.DEBIT_CHECKING;
         }
 
